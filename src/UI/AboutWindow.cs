@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Flare_Target_Spreadsheets.UI.Components;
 using System.Drawing;
 using Flare_Target_Spreadsheets.Util;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
 using Flare_Target_Spreadsheets.Model.Projects;
-using Flare_Target_Spreadsheets.Model.TOCs;
-using Flare_Target_Spreadsheets.Model.Excel;
 using System.IO;
 
 namespace Flare_Target_Spreadsheets.Util

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System;
-using Flare_Target_Spreadsheets.Model.TOCs;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Xml;
@@ -29,9 +28,9 @@ namespace Flare_Target_Spreadsheets.Util
             if (parentPath.Length > childPath.Length) { return ""; }
 
             // For example, root C:\Docs and child C:\Docs\Proj\a.flprj give Proj\a.flprj once the
-            // leading backslash is removed.
+            // leading backslash, or the directory separator of this platform, is removed.
             string output = childPath.Substring(parentPath.Length);
-            if (output.StartsWith(@"\")) { output = output.Substring(1); }
+            if (output.StartsWith(@"\") || output.StartsWith(Path.DirectorySeparatorChar.ToString())) { output = output.Substring(1); }
 
             return output;
         }
@@ -102,7 +101,7 @@ namespace Flare_Target_Spreadsheets.Util
                 {
                     
                     string executablePath = Path.Combine(
-                        programDirectory,
+                        Path.GetFullPath(programDirectory),
                         @"Flare.app\madbuild.exe"
                     );
 
@@ -121,7 +120,7 @@ namespace Flare_Target_Spreadsheets.Util
                 {
 
                     string executablePath = Path.Combine(
-                        programDirectory,
+                        Path.GetFullPath(programDirectory),
                         @"Flare.app\madbuild.exe"
                     );
 

@@ -127,6 +127,7 @@ namespace Flare_Target_Spreadsheets.Model.Projects
                 _origins.Put(folderName, origin);
             }
             origin.LocateFiles(cleanup);
+            if (cleanup) origin.RemoveMissingTargets();
         }
     }
 
@@ -150,8 +151,10 @@ namespace Flare_Target_Spreadsheets.Model.Projects
 
         public ProjectGroupOrigin (string projectGroupFolderPath, string folderPath, bool isAnchor)
         {
-            _projectGroupFolderPath = projectGroupFolderPath;
-            FolderPath = folderPath;
+            // Both are kept in full, as the project folders found below them are, so that paths
+            // relate to them however the group folder was given.
+            _projectGroupFolderPath = Path.GetFullPath(projectGroupFolderPath);
+            FolderPath = Path.GetFullPath(folderPath);
             FolderName = Path.GetFileName(FolderPath);
             IsAnchor = isAnchor;
         }
@@ -165,7 +168,7 @@ namespace Flare_Target_Spreadsheets.Model.Projects
             HasBeenLocated = true;
 
             // find all project files
-            string[] projectFilePaths = Utilities.GetContainedFilesByFilter(FolderPath, ProgramVariables.PROJECT_FILE_PATTERN, false);
+            string[] projectFilePaths = Utilities.GetContainedFilesByFilter(FolderPath, ProgramVariables.PROJECT_FILE_PATTERN, false).ToArray();
             foreach (string path in projectFilePaths)
             {
                 string projectFlareFolderPath = Directory.GetParent(path).FullName;
@@ -173,7 +176,7 @@ namespace Flare_Target_Spreadsheets.Model.Projects
 
                 // find condition tag files
                 string conditionTagFolderPath = Path.Combine(projectFlareFolderPath, ProgramVariables.PATH_CONDITIONTAGFOLDER);
-                string[] conditionTagFilePaths = Utilities.GetContainedFilesByFilter(conditionTagFolderPath, ProgramVariables.CONDITION_TAG_SET_PATTERN, true);
+                string[] conditionTagFilePaths = Utilities.GetContainedFilesByFilter(conditionTagFolderPath, ProgramVariables.CONDITION_TAG_SET_PATTERN, true).ToArray();
                 List<Model.Conditions.ConditionTagSet> conditionTags = new List<Model.Conditions.ConditionTagSet>();
                 foreach (string filePath in conditionTagFilePaths)
                 {
@@ -183,7 +186,7 @@ namespace Flare_Target_Spreadsheets.Model.Projects
 
                 // find variable files
                 string variableFolderPath = Path.Combine(projectFlareFolderPath, ProgramVariables.PATH_VARIABLEFOLDER);
-                string[] variableFilePaths = Utilities.GetContainedFilesByFilter(variableFolderPath, ProgramVariables.VARIABLE_SET_PATTERN, true);
+                string[] variableFilePaths = Utilities.GetContainedFilesByFilter(variableFolderPath, ProgramVariables.VARIABLE_SET_PATTERN, true).ToArray();
                 List<Model.Variables.VariableSet> variables = new List<Model.Variables.VariableSet>();
                 foreach (string filePath in variableFilePaths)
                 {
@@ -193,7 +196,7 @@ namespace Flare_Target_Spreadsheets.Model.Projects
 
                 // find target files
                 string targetFolderPath = Path.Combine(projectFlareFolderPath, ProgramVariables.PATH_TARGETFOLDER);
-                string[] targetFilePaths = Utilities.GetContainedFilesByFilter(targetFolderPath, ProgramVariables.TARGET_PATTERN, true);
+                string[] targetFilePaths = Utilities.GetContainedFilesByFilter(targetFolderPath, ProgramVariables.TARGET_PATTERN, true).ToArray();
                 foreach (string filePath in targetFilePaths)
                 {
                     string projectGroupRelativePath = Utilities.GetPathInRelationToRoot(_projectGroupFolderPath, filePath);

@@ -172,13 +172,13 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
             GC.WaitForPendingFinalizers();
             foreach (var worksheet in worksheets)
             { worksheet.Close(); }
-            if (workBook != null)
+            if (workBook != null && System.Runtime.InteropServices.Marshal.IsComObject(workBook))
             {
                 // ReleaseComObject lowers the count by one; looping to zero drops every reference
                 // this wrapper holds.
                 do { } while (System.Runtime.InteropServices.Marshal.ReleaseComObject(workBook) > 0);
             }
-            if (workBooks != null)
+            if (workBooks != null && System.Runtime.InteropServices.Marshal.IsComObject(workBooks))
             {
                 do { } while (System.Runtime.InteropServices.Marshal.ReleaseComObject(workBooks) > 0);
             }
@@ -187,7 +187,8 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
                 // Quit is called before the final release, so the Excel process is not left
                 // running.
                 app.Quit();
-                do { } while (System.Runtime.InteropServices.Marshal.ReleaseComObject(app) > 0);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(app))
+                    do { } while (System.Runtime.InteropServices.Marshal.ReleaseComObject(app) > 0);
             }
             Log.LogEvent("Worksheet closed.");
         }
@@ -304,12 +305,12 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
         public void Close()
         {
             // Disable resource allocation for range instance
-            if (range != null)
+            if (range != null && System.Runtime.InteropServices.Marshal.IsComObject(range))
             {
                 do { } while (System.Runtime.InteropServices.Marshal.ReleaseComObject(range) > 0);
             }
             // Disable resource allocation for worksheet instance
-            if (_worksheet != null)
+            if (_worksheet != null && System.Runtime.InteropServices.Marshal.IsComObject(_worksheet))
             {
                 do { } while (System.Runtime.InteropServices.Marshal.ReleaseComObject(_worksheet) > 0);
             }

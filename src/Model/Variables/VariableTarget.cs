@@ -41,7 +41,7 @@ namespace Flare_Target_Spreadsheets.Model.Variables
         /// Checks whether a fit for the given target exists, and if that is the case, 
         /// returns a suitable tuple with comment and default value accessed from this definition.
         /// </summary>
-        public (string, string) GetFitForTargetValue(string targetValue)
+        public (string selectedComment, string defaultValue) GetFitForTargetValue(string targetValue)
         {
             // With no matching option, the comment is "Default Value" and the value is the
             // variable name in brackets, e.g. "[Version]" for a definition named Version.
@@ -141,8 +141,8 @@ namespace Flare_Target_Spreadsheets.Model.Variables
             AddColumn(new SheetColumn("variable", "Variable"));
             AddColumn(new SheetColumn("comment", "Comment"));
             // Only the Change and TW Notes columns get these colour settings.
-            AddColumn(new SheetColumn("change", "Change", "string", bg: 200, fg: 255, quality: 176));
-            AddColumn(new SheetColumn("notes", "TW Notes", "string", bg: 200, fg: 255, quality: 176));
+            AddColumn(new SheetColumn("change", "Change", "string", 200, 255, 176));
+            AddColumn(new SheetColumn("notes", "TW Notes", "string", 200, 255, 176));
             AddColumn(new SheetColumn("targetlanguage", "Target Language"));
             AddColumn(new SheetColumn("target", "Target File"));
             AddColumn(new SheetColumn("origin", "Base Folder"));
