@@ -44,17 +44,7 @@ namespace Flare_Target_Spreadsheets.Tests
         {
             using (var workspace = new Workspace())
             {
-                string workingFolder = Directory.GetCurrentDirectory();
-                Directory.SetCurrentDirectory(Stubs);
-                string output;
-                try
-                {
-                    output = workspace.Run($"group({workspace.Group})", "anchor(en)", $"sheet({workspace.Sheet})", "/build");
-                }
-                finally
-                {
-                    Directory.SetCurrentDirectory(workingFolder);
-                }
+                string output = workspace.RunIn(Stubs, $"group({workspace.Group})", "anchor(en)", $"sheet({workspace.Sheet})", "/build");
 
                 Assert.Contains("Flare 2021: MadCap Software/Flare 17/Flare.app", output);
                 Assert.Contains("flare(FOLDER)", output);

@@ -213,16 +213,7 @@ namespace Flare_Target_Spreadsheets.Tests
         {
             using (var workspace = new Workspace())
             {
-                string workingFolder = Directory.GetCurrentDirectory();
-                Directory.SetCurrentDirectory(workspace.Folder);
-                try
-                {
-                    workspace.Run("group(group)", "anchor(en)", "sheet(targets.xlsx)", "/generate");
-                }
-                finally
-                {
-                    Directory.SetCurrentDirectory(workingFolder);
-                }
+                workspace.RunIn(workspace.Folder, "group(group)", "anchor(en)", "sheet(targets.xlsx)", "/generate");
 
                 Assert.True(File.Exists(workspace.TargetFile(@"fr/Manual/Project/ConditionTagSets/Default.flcts")));
                 Assert.Equal(new[] { EN_HTML5, EN_PDF, FR_HTML5, FR_PDF }, workspace.Rows("General").Select(r => r["Target File"]));

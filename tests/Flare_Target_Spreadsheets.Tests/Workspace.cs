@@ -73,6 +73,23 @@ namespace Flare_Target_Spreadsheets.Tests
             return output.ToString();
         }
 
+        /// <summary>
+        /// Runs the command-line mode as Run does, from another working folder.
+        /// </summary>
+        public string RunIn(string workingFolder, params string[] arguments)
+        {
+            string folder = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(workingFolder);
+            try
+            {
+                return Run(arguments);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(folder);
+            }
+        }
+
         public string Generate(params string[] flags)
         {
             return Run(new[] { $"group({Group})", "anchor(en)", $"sheet({Sheet})", "/generate" }.Concat(flags).ToArray());
