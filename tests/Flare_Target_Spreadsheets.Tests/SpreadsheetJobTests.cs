@@ -148,6 +148,13 @@ namespace Flare_Target_Spreadsheets.Tests
         {
             using (var workspace = new Workspace())
             {
+                // Before any workbook exists, an update says so, writes no target file and keeps
+                // the run configuration.
+                var files = Directory.GetFiles(workspace.Group, "*", SearchOption.AllDirectories).Select(File.ReadAllText).ToList();
+                Assert.Contains("No sheet found", workspace.Run($"group({workspace.Group})", "anchor(en)", $"sheet({workspace.Sheet})", "/update"));
+                Assert.Equal(files, Directory.GetFiles(workspace.Group, "*", SearchOption.AllDirectories).Select(File.ReadAllText));
+                Assert.True(File.Exists(workspace.Configuration));
+
                 workspace.Generate();
                 workspace.SetCell("Conditional Text", FR_PDF, "Default.Online", "Status", "Include");
                 workspace.SetCell("Variables", FR_PDF, "General/Product", "Target Value", "Gadget");

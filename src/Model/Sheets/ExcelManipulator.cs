@@ -165,7 +165,7 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
         /// </summary>
         public void Close()
         {
-            if (!_fileSaved) { workBook.Save(); workBook.Close(); }
+            if (!_fileSaved && workBook != null) { workBook.Save(); workBook.Close(); }
             // Collecting before release frees runtime wrappers held by finished-with temporaries,
             // so Excel can exit.
             GC.Collect();
