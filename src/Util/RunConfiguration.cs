@@ -217,9 +217,8 @@ namespace Flare_Target_Spreadsheets.Util
             string projectFolderPath = Utilities.AppropriatePath(groupNode.GetAttribute("Path"));
             string anchorProjectName = groupNode.GetAttribute("AnchorProject");
 
-            // GetAttribute never returns null for the anchor, so a missing AnchorProject still
-            // produces a group with an empty anchor name.
-            if (projectFolderPath == null || anchorProjectName == null) { return null; }
+            // GetAttribute gives an empty string for a missing attribute.
+            if (string.IsNullOrEmpty(projectFolderPath) || string.IsNullOrEmpty(anchorProjectName)) { return null; }
 
             return new ProjectGroup(projectFolderPath, anchorProjectName);
         }

@@ -31,6 +31,8 @@ namespace Flare_Target_Spreadsheets.Util
             // leading backslash, or the directory separator of this platform, is removed.
             string output = childPath.Substring(parentPath.Length);
             if (output.StartsWith(@"\") || output.StartsWith(Path.DirectorySeparatorChar.ToString())) { output = output.Substring(1); }
+            // A sibling whose name only begins with the root's, e.g. C:\Docs2 for C:\Docs, is no child.
+            else if (output.Length > 0 && !parentPath.EndsWith(@"\") && !parentPath.EndsWith(Path.DirectorySeparatorChar.ToString())) { return childPath; }
 
             return output;
         }
@@ -193,9 +195,10 @@ namespace Flare_Target_Spreadsheets.Util
                 return files[0];
             }
 
-            // The search climbs one directory per call. At a drive root GetParent returns null, so
-            // the FullName access throws rather than returning null.
-            return GetFirstFileInParentDirectoryByFilter(Directory.GetParent(path).FullName, filter);
+            // The search climbs one directory per call, and ends with null at a drive root, whose
+            // parent is null.
+            DirectoryInfo parent = Directory.GetParent(path);
+            return parent == null ? null : GetFirstFileInParentDirectoryByFilter(parent.FullName, filter);
         }
 
         /// <summary>
@@ -268,14 +271,12 @@ namespace Flare_Target_Spreadsheets.Util
         /// <returns></returns>
         public static Regex ConvertPathToRegex(string path)
         {
-            // escape dot
-            path = path.Replace(".", @"[.]");
+            // escape every character with a meaning in a regular expression: dots, backslashes,
+            // parentheses, plus signs, brackets and the rest
+            path = Regex.Escape(path);
 
             // convert asterisk to regular wildcard format
-            path = path.Replace("*", ".+");
-
-            // escape backslash character
-            path = path.Replace("\\", @"\\");
+            path = path.Replace(@"\*", ".+");
 
             return new Regex(path);
         }

@@ -17,6 +17,10 @@ namespace Flare_Target_Spreadsheets.Tests
         {
             using (var workspace = new Workspace())
             {
+                // Comments in the sets and a target are passed over.
+                workspace.EditFile(@"en/Manual/Project/ConditionTagSets/Default.flcts", "<ConditionTag Name=\"Online\"", "<!-- web --><ConditionTag Name=\"Online\"");
+                workspace.EditFile(@"en/Manual/Project/VariableSets/General.flvar", "<Variable Name=\"Version\"", "<!-- print --><Variable Name=\"Version\"");
+                workspace.EditFile(EN_PDF, "<Variable Name=\"General/Version\">", "<!-- print --><Variable Name=\"General/Version\">");
                 workspace.Generate();
 
                 // The anchor's sets are copied into the other language.
@@ -69,6 +73,15 @@ namespace Flare_Target_Spreadsheets.Tests
                 workspace.EditFile(@"en/Manual/Project/ConditionTagSets/Default.flcts", "</CatapultConditionTagSet>", "<ConditionTag Name=\"Draft\" /></CatapultConditionTagSet>");
                 workspace.EditFile(@"en/Manual/Project/VariableSets/General.flvar", "</CatapultVariableSet>", "<Variable Name=\"Edition\">Pro</Variable></CatapultVariableSet>");
                 File.Delete(workspace.TargetFile(FR_HTML5));
+                // A tab left with one cell, its first header, reads as a tab without rows.
+                using (var book = new XLWorkbook(workspace.Sheet))
+                {
+                    var tab = book.Worksheet("PDF Options");
+                    string header = tab.Cell(1, 1).GetString();
+                    tab.Clear();
+                    tab.Cell(1, 1).Value = header;
+                    book.Save();
+                }
 
                 workspace.Run("/generate");
 
@@ -78,6 +91,7 @@ namespace Flare_Target_Spreadsheets.Tests
                 Assert.Equal("New ConditionTag", workspace.Row("Conditional Text", FR_PDF, "Default.Draft")["Change"]);
                 Assert.Equal("New Variable", workspace.Row("Variables", EN_HTML5, "General/Edition")["Change"]);
                 Assert.Equal("Target not found", workspace.Row("Language", FR_HTML5)["Change"]);
+                Assert.Equal(2, workspace.Rows("PDF Options").Count);
             }
         }
 
@@ -216,17 +230,29 @@ namespace Flare_Target_Spreadsheets.Tests
         }
 
         [Fact]
-        public void AGroupFolderBelowTheWorkingFolderGivesTheSameWorkbook()
+        public void AGroupFolderBelowOrAtTheWorkingFolderGivesTheSameWorkbook()
         {
             using (var workspace = new Workspace())
             {
                 workspace.RunIn(workspace.Folder, "group(group)", "anchor(en)", "sheet(targets.xlsx)", "/generate");
-
-                Assert.True(File.Exists(workspace.TargetFile(@"fr/Manual/Project/ConditionTagSets/Default.flcts")));
-                Assert.Equal(new[] { EN_HTML5, EN_PDF, FR_HTML5, FR_PDF }, workspace.Rows("General").Select(r => r["Target File"]));
-                Assert.Equal("Include", workspace.Row("Conditional Text", FR_PDF, "Default.Print")["Status"]);
-                Assert.Equal(12, workspace.Rows("Conditional Text").Count);
+                AssertTheSameWorkbook(workspace);
             }
+            using (var workspace = new Workspace())
+            {
+                workspace.RunIn(workspace.Group, "group(.)", "anchor(en)", "sheet(../targets.xlsx)", "/generate");
+                AssertTheSameWorkbook(workspace);
+                // The working folder is saved so that a later run there reads it back.
+                workspace.RunIn(workspace.Group, "/generate");
+                AssertTheSameWorkbook(workspace);
+            }
+        }
+
+        private static void AssertTheSameWorkbook(Workspace workspace)
+        {
+            Assert.True(File.Exists(workspace.TargetFile(@"fr/Manual/Project/ConditionTagSets/Default.flcts")));
+            Assert.Equal(new[] { EN_HTML5, EN_PDF, FR_HTML5, FR_PDF }, workspace.Rows("General").Select(r => r["Target File"]));
+            Assert.Equal("Include", workspace.Row("Conditional Text", FR_PDF, "Default.Print")["Status"]);
+            Assert.Equal(12, workspace.Rows("Conditional Text").Count);
         }
     }
 }

@@ -58,8 +58,9 @@ namespace Flare_Target_Spreadsheets.Model.Conditions
             string prefix = Path.GetFileNameWithoutExtension(FilePath);
             foreach (XmlNode node in doc.SelectSingleNode("CatapultConditionTagSet").ChildNodes)
             {
-                // Child nodes without a Name attribute are skipped.
-                if (node.Attributes["Name"] != null)
+                // Child nodes without a Name attribute, and those without attributes such as
+                // comments, are skipped.
+                if (node.Attributes?["Name"] != null)
                 {
                     string name = prefix + "." + node.Attributes["Name"].Value;
 

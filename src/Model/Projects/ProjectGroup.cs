@@ -27,6 +27,9 @@ namespace Flare_Target_Spreadsheets.Model.Projects
         public ProjectGroup(string folderPath, string anchorFolderName)
         {
             FolderPath = Utilities.GetPathInRelationToRoot(Path.GetFullPath(folderPath));
+            // The working folder itself is kept as ".", as its listing gives ".\en", so that the
+            // anchor's path matches its folder there and the saved path can be read back.
+            if (FolderPath == "") FolderPath = ".";
             AnchorFolderPath = Path.Combine(FolderPath, anchorFolderName);
             AnchorLanguage = anchorFolderName;
         }

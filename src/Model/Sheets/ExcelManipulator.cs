@@ -114,9 +114,9 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
             if (generateIfNotExisting)
             {
                 Excel.Worksheet worksheet;
-                // The blank first tab of the workbook is used by the first requested name, so the
-                // workbook does not keep an empty default sheet.
-                if (!_hasUsedInitialTab)
+                // The blank first tab of a new workbook is used by the first requested name, so the
+                // workbook does not keep an empty default sheet. A loaded workbook gets a new tab.
+                if (!_hasUsedInitialTab && !_fileExisted)
                 {
                     worksheet = excelWorksheets[1] as Excel.Worksheet;
                     _hasUsedInitialTab = true;
@@ -165,7 +165,12 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
         /// </summary>
         public void Close()
         {
-            if (!_fileSaved && workBook != null) { workBook.Save(); workBook.Close(); }
+            // A failed save is logged, so the releases and Quit below still run.
+            if (!_fileSaved && workBook != null)
+            {
+                try { workBook.Save(); workBook.Close(); }
+                catch (Exception) { Log.LogError("Something went wrong when saving worksheet to \"" + this._path + "\". Make sure the file is not opened by another program."); }
+            }
             // Collecting before release frees runtime wrappers held by finished-with temporaries,
             // so Excel can exit.
             GC.Collect();
@@ -286,9 +291,10 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
         {
             try
             {
-                // Contents is set only when the value is a 2D array. A single used cell returns a
-                // scalar, and the cast throws.
-                Contents = (object[,])range.Value;
+                // A single used cell, or none, gives its value rather than a 2D array, so it is
+                // kept as a table of one cell.
+                object value = range.Value;
+                Contents = value as object[,] ?? new object[,] { { value } };
             }
             catch (System.Runtime.InteropServices.COMException e)
             {
@@ -594,7 +600,7 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
                 range.Validation.IgnoreBlank = true;
                 range.Validation.InCellDropdown = true;
             }
-            catch (System.Reflection.TargetInvocationException e)
+            catch (Exception e) when (e is System.Reflection.TargetInvocationException || e is System.Runtime.InteropServices.COMException)
             {
                 System.Console.WriteLine(e);
                 Log.LogError($"Something went wrong when applying column filter to column[{col}].");

@@ -78,9 +78,8 @@ namespace Flare_Target_Spreadsheets.Model.Targets {
 		/// </summary>
 		/// <returns>The string.</returns>
 		public override string ToString() {
-			// Prints column indices, not cell values, so every tag entry gives the same text.
-			return string.Format("TAG-ENTRY[{0} - {1}: {2}]", GetCellIndexByName("target"),
-				GetCellIndexByName("tag"), GetCellIndexByName("status"));
+			return string.Format("TAG-ENTRY[{0} - {1}: {2}]", Get("target"),
+				Get("tag"), Get("status"));
 		}
 
 

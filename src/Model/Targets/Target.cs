@@ -501,9 +501,8 @@ namespace Flare_Target_Spreadsheets.Model.Targets
             {
                 var change = new EntryChange("Condition-Tag", "tag", tag.Get("tag"), "status", DONT_EXPECT, "Not Set");
                 var formerChange = PerformChange(change, EntryChange.Type.Changed);
-                // Unlike the loop above, a null result from PerformChange is added here too. The
-                // Override and Mark loops below therefore receive whatever PerformChange returned.
-                formerChanges.Add(formerChange);
+                if (formerChange != null)
+                    formerChanges.Add(formerChange);
             }
 
             // Update anchored targets
@@ -547,7 +546,7 @@ namespace Flare_Target_Spreadsheets.Model.Targets
                 foreach (XmlNode varDef in varDefRoot.ChildNodes)
                 {
                     string variableName;
-                    if (varDef.Attributes["Name"] != null)
+                    if (varDef.Attributes?["Name"] != null)
                     {
                         variableName = varDef.Attributes["Name"].Value;
                         string variableValue = varDef.InnerText;

@@ -44,11 +44,13 @@ namespace Flare_Target_Spreadsheets.Model.Targets
             StartInfo = processStartInfo;
 
             // Without this, Exited is never raised and neither IsCompleted nor the complete calls
-            // would fire.
+            // would fire. IsCompleted is set first, so a finished process is never taken as one
+            // still to run.
             EnableRaisingEvents = true;
             Exited += (object sender, EventArgs e) =>
             {
                 IsCompleted = true;
+                IsRunning = false;
             };
         }
 

@@ -80,7 +80,7 @@ namespace Flare_Target_Spreadsheets.Model.Targets
             {
                 _targetBuildProcesses.RemoveAll(bp => bp.IsCompleted);
 
-                var nextProcess = _targetBuildProcesses.Find(bp => !bp.IsRunning);
+                var nextProcess = _targetBuildProcesses.Find(bp => !bp.IsRunning && !bp.IsCompleted);
                 if (nextProcess != null)
                     nextProcess.Run();
             }

@@ -127,7 +127,7 @@ namespace Flare_Target_Spreadsheets.Model.Variables
         /// <summary>
         /// Returns a string representative of this target entry.
         /// </summary>
-        public override string ToString() => $"VARIABLE-ENTRY[{GetCellIndexByName("target")} - {GetCellIndexByName("variable")}: {GetCellIndexByName("value")}]";
+        public override string ToString() => $"VARIABLE-ENTRY[{Get("target")} - {Get("variable")}: {Get("value")}]";
         protected override List<SheetColumn> EnquireAllColumns() => ALL_COLUMNS;
         protected override StorageMap<string, int> GetCellIndicesMap() => COLUMN_INDEX_BY_NAME;
         protected override void BuildAllColumns()
@@ -215,10 +215,12 @@ namespace Flare_Target_Spreadsheets.Model.Variables
             var doc = new XmlDocument();
             doc.Load(FilePath);
             var vsName = System.IO.Path.GetFileNameWithoutExtension(FilePath);
-            // Throws if the root CatapultVariableSet element is missing, and each child needs a
-            // Name attribute. The caller catches and logs these errors.
+            // Throws if the root CatapultVariableSet element is missing, and each child element
+            // needs a Name attribute. The caller catches and logs these errors. Comments are
+            // skipped.
             foreach (XmlNode variable in doc.SelectSingleNode("CatapultVariableSet").ChildNodes)
             {
+                if (variable.NodeType == XmlNodeType.Comment) continue;
                 var varName = variable.Attributes["Name"].Value;
                 // The key is the set's file name plus the variable name, e.g. "General/Version"
                 // for variable Version in General.flvar.
