@@ -293,7 +293,7 @@ namespace Flare_Target_Spreadsheets.Model
                         sheet.FilterColumnByNotEmpty(columnIndex);
 
                     sheet.Protect();
-                    ProgramProcess.IncrementStatus(0, 1);
+                    ProgramProcess.IncrementStatus(ProgramProcess.Step.Targets, 1);
 
                     Log.LogEvent("Filtered Change column of sheet tab " + sheet.Name + " in " + SheetPath + ".");
                 }
@@ -359,7 +359,7 @@ namespace Flare_Target_Spreadsheets.Model
                 catch (Exception exc)
                 { Log.LogError($"An exception occured when saving \"{target}\": {exc.Message}"); }
 
-                ProgramProcess.IncrementStatus(0, 1);
+                ProgramProcess.IncrementStatus(ProgramProcess.Step.Targets, 1);
                 ProgramProcess.PerformStep(target.ToString());
             }
 
@@ -598,7 +598,7 @@ namespace Flare_Target_Spreadsheets.Model
             var logPath = target.GetBuildLogFile();
             
             Log.LogEvent(" Log: " + logPath);
-            ProgramProcess.IncrementStatus(0, 1);
+            ProgramProcess.IncrementStatus(ProgramProcess.Step.Targets, 1);
         }
 
         private void BuildTaskCompleted(TargetBuilder builder)

@@ -11,8 +11,7 @@ namespace Flare_Target_Spreadsheets.Util
     public static class ProgramProcess
     {
         /// <summary>
-        /// What IncrementStatus counts. Callers also pass the plain numbers, so the values stay
-        /// as they are: 0 for a target, 3 for a setting written to a target file.
+        /// What IncrementStatus counts.
         /// </summary>
         public enum Step { Targets = 0, Tags = 1, Variables = 2, Settings = 3 }
 
@@ -81,11 +80,6 @@ namespace Flare_Target_Spreadsheets.Util
                 _tallies.TryGetValue(step, out int count);
                 _tallies[step] = count + amount;
             }
-        }
-
-        public static void IncrementStatus(int step, int amount)
-        {
-            IncrementStatus((Step)step, amount);
         }
     }
 }

@@ -278,7 +278,7 @@ namespace Flare_Target_Spreadsheets.Model.Projects
                 {
                     Log.LogError($"An exception occured when loading \"{target}\": {e.Message}");
                 }
-                ProgramProcess.IncrementStatus(0, 1);
+                ProgramProcess.IncrementStatus(ProgramProcess.Step.Targets, 1);
                 ProgramProcess.PerformStep(target.FilePath);
             }
             ProgramProcess.SetFinished();

@@ -108,7 +108,7 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
 
             SheetColumn column = GetAllColumns()[columnIndex];
             node.SetAttribute(column.Name, column.GetNameFromAlias(Get(columnIndex)));
-            ProgramProcess.IncrementStatus(3, 1);
+            ProgramProcess.IncrementStatus(ProgramProcess.Step.Settings, 1);
         }
         protected void  ClearNodeAttributes (XmlElement node)
         {

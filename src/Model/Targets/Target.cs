@@ -870,7 +870,7 @@ namespace Flare_Target_Spreadsheets.Model.Targets
         {
             // Gives the target path relative to <project dir>\Project\Targets, with forward
             // slashes, as passed to the -target argument.
-            return Utilities.GetPathInRelationToRoot(Path.Combine(Directory.GetParent(GetProjectPath()).FullName, "Project\\Targets"), FullPath).Replace("\\", "/");
+            return Utilities.GetPathInRelationToRoot(Path.Combine(Directory.GetParent(GetProjectPath()).FullName, ProgramVariables.PATH_TARGETFOLDER), FullPath).Replace("\\", "/");
         }
     }
 }
