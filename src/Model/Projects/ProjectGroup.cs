@@ -224,9 +224,9 @@ namespace Flare_Target_Spreadsheets.Model.Projects
         {
             // Each set keeps its path relative to this origin, so the copy lands at the same
             // relative place under the chained folder.
-            foreach (List<Model.Conditions.ConditionTagSet> conditionTagSte in _conditionTagSets)
+            foreach (List<Model.Conditions.ConditionTagSet> conditionTagSetList in _conditionTagSets)
             {
-                foreach (Model.Conditions.ConditionTagSet set in conditionTagSte)
+                foreach (Model.Conditions.ConditionTagSet set in conditionTagSetList)
                 {
                     string pathInRelation = Utilities.GetPathInRelationToRoot(FolderPath, set.FilePath);
 

@@ -104,9 +104,9 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
                     {
                         // The existing sheet's contents are read once and cached, and the
                         // recursive call then returns it from the cached list.
-                        var FlareSheet = new FlareSheet(name, app, s) { RowLimit = _rowLimit };
-                        FlareSheet.LoadContent();
-                        worksheets.Add(FlareSheet);
+                        var sheet = new FlareSheet(name, app, s) { RowLimit = _rowLimit };
+                        sheet.LoadContent();
+                        worksheets.Add(sheet);
                         return GetWorksheetTab(name, generateIfNotExisting);
                     }
                 }
@@ -643,9 +643,9 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
                 }
             }
             // Report back the designated range.
-            Excel.Range sRow = _worksheet.Cells[startRowIndex + 1, startColumnIndex + 1];
-            Excel.Range eRow = _worksheet.Cells[endRowIndex + 1, endColumnIndex + 1];
-            return _worksheet.Range[sRow, eRow];
+            Excel.Range startCell = _worksheet.Cells[startRowIndex + 1, startColumnIndex + 1];
+            Excel.Range endCell = _worksheet.Cells[endRowIndex + 1, endColumnIndex + 1];
+            return _worksheet.Range[startCell, endCell];
         }
     }
 }
