@@ -12,8 +12,7 @@ namespace Flare_Target_Spreadsheets.UI
         public AboutWindow()
         {
             InitializeComponent();
-            string aboutText = ReadAboutFile();
-            label_about.Text = aboutText;
+            label_about.Text = ReadAboutFile();
         }
 
         /// <summary>

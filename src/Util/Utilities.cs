@@ -433,8 +433,6 @@ namespace Flare_Target_Spreadsheets.Util
         {
             try
             {
-                string fileName = Path.GetFileName(sourceFilePath);
-
                 // When the destination does not exist, the whole file is copied; otherwise the
                 // variable sets are merged.
                 if(!File.Exists(destinationFilePath))

@@ -36,8 +36,7 @@ namespace Flare_Target_Spreadsheets.Model.Conditions
 
             foreach ((string name, string comment) tupleData in _tags)
             {
-                TagEntry newTag = new TagEntry(target, tupleData.name, tupleData.comment);
-                yield return newTag;
+                yield return new TagEntry(target, tupleData.name, tupleData.comment);
             }
         }
 

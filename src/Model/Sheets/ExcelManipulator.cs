@@ -50,12 +50,12 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
             app = new Microsoft.Office.Interop.Excel.Application();
             try
             {
-                workBooks = (Workbooks)app.Workbooks;
+                workBooks = app.Workbooks;
                 // Open throws a COMException when the file is missing or cannot be opened. That
                 // case is treated as "no file", and PrepareForDataInsertion then creates a new
                 // workbook.
-                workBook = (Microsoft.Office.Interop.Excel.Workbook)workBooks.Open(this._path);
-                excelWorksheets = (Excel.Sheets)workBook.Worksheets;
+                workBook = workBooks.Open(this._path);
+                excelWorksheets = workBook.Worksheets;
                 _fileExisted = true;
                 Log.LogEvent("Worksheet found and loaded at \"" + this._path + "\"");
             }
@@ -77,8 +77,8 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
                 // Create a new worksheet
                 Log.LogEvent("No existing worksheet. Initializing a new one");
                 // A single-worksheet workbook; its first tab is reused by GetWorksheetTab.
-                workBook = (Microsoft.Office.Interop.Excel.Workbook)app.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
-                excelWorksheets = (Excel.Sheets)workBook.Worksheets;
+                workBook = app.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
+                excelWorksheets = workBook.Worksheets;
                 Log.LogEvent("New worksheet initialized");
             }
         }
@@ -348,7 +348,7 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
         {
             // The whole range is written with one assignment of the array, which is far faster
             // than writing cell by cell through interop.
-            range = GetRange(0, 0, Contents.GetLength(0) - 1, Contents.GetLength(1) - 1);
+            range = GetRange(0, 0, RowCount - 1, ColumnCount - 1);
             range.Value = Contents;
             range.Cells.Borders.LineStyle = _lineStyle;
             // Enables a header row that can be navigated by arrow keys.
@@ -409,8 +409,7 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
         public void AddColumnFilter(int columnIndex, List<string> options)
         {
             // Only stored here; StampContent applies it after the values are written.
-            var filter = (columnIndex, options.ToArray());
-            _filters.Add(filter);
+            _filters.Add((columnIndex, options.ToArray()));
         }
         /// <summary>
         /// Locks or opens up all cells within a certain column index within a worksheet.
@@ -441,8 +440,7 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
         /// </summary>
         public void SetColumnFormat(int columnIndex, string format)
         {
-            var f = (columnIndex, format);
-            _formats.Add(f);
+            _formats.Add((columnIndex, format));
         }
         /// <summary>
         /// Sets the color of a cell on a row and a column index, within the range of the RowCount and ColumnCount properties.

@@ -71,11 +71,7 @@ namespace Flare_Target_Spreadsheets.Model.Sheets
         }
         public void     Set(string columnName, object value)
         {
-            string val = null;
-            if (value != null) val = value.ToString();
-
-            int i = GetCellIndexByName(columnName);
-            Set(i, val);
+            Set(GetCellIndexByName(columnName), value);
         }
         protected void  Set (int columnIndex, object value)
         {

@@ -589,9 +589,7 @@ namespace Flare_Target_Spreadsheets.Model.Targets
                                 VariableEntry entry = VariableEntries.FirstOrDefault(e => e.Get("variable") == variableName);
                                 if (entry != null && entry.ED != null)
                                 {
-                                    var valueTuple = entry.ED.GetFitForTargetValue(change.NewSetting);
-                                    var selectedComment = valueTuple.selectedComment;
-                                    var selectedDefaultValue = valueTuple.defaultValue;
+                                    var (selectedComment, selectedDefaultValue) = entry.ED.GetFitForTargetValue(change.NewSetting);
                                     
                                     var defaultChange = new EntryChange("Variable", "variable", variableName, "default", DONT_EXPECT, selectedDefaultValue);
                                     PerformChange(defaultChange, EntryChange.Type.None);

@@ -193,11 +193,10 @@ namespace Flare_Target_Spreadsheets.Model.Variables
             {
                 // The target value is left null here; the comment and default come from the first
                 // declaration of the variable.
-                var e = new VariableEntry(target, variable.Name, variable.DefaultSetting, null, variable.Comment)
+                yield return new VariableEntry(target, variable.Name, variable.DefaultSetting, null, variable.Comment)
                 {
                     ED = variable.ED
                 };
-                yield return e;
             }
         }
 
