@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System;
-using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Linq;
-using System.Windows.Forms;
-using static Flare_Target_Spreadsheets.Util.Utilities;
-using LicenseSpring;
 
 namespace Flare_Target_Spreadsheets.Util
 {

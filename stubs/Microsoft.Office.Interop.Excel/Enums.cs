@@ -15,9 +15,4 @@ namespace Microsoft.Office.Interop.Excel
     public enum XlDVAlertStyle { xlValidAlertStop = 1 }
 
     public enum XlFormatConditionOperator { xlBetween = 1 }
-
-    /// <summary>
-    /// Named by an alias in the program; none of its values is used.
-    /// </summary>
-    public enum Constants { }
 }

@@ -3,11 +3,8 @@ using Flare_Target_Spreadsheets.Util;
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Microsoft.Office.Interop.Excel;
 
 namespace Flare_Target_Spreadsheets.Model.PDFOptions {
-
-	using Range = Microsoft.Office.Interop.Excel.Range;
 
 	/// <summary>
 	/// An entry that contains information about a target entry.

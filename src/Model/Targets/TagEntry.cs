@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using Flare_Target_Spreadsheets.Model.Sheets;
 using Flare_Target_Spreadsheets.Util;
-using Microsoft.Office.Interop.Excel;
 
 namespace Flare_Target_Spreadsheets.Model.Targets {
-
-	using Range = Microsoft.Office.Interop.Excel.Range;
-	using HAlign = Microsoft.Office.Interop.Excel.Constants;
 
 	/// <summary>
 	/// An entry in a tags spreadsheet.
