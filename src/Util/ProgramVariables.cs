@@ -25,7 +25,7 @@ namespace Flare_Target_Spreadsheets.Util
 
         public static readonly string PROJECT_FILE_PATTERN = "*.flprj";
 
-        // Folders below a project folder, written the way Target.GetTargetPathForBuild writes them.
+        // Folders below a project folder.
         public static readonly string PATH_CONDITIONTAGFOLDER = "Project\\ConditionTagSets";
         public static readonly string CONDITION_TAG_SET_PATTERN = "*.flcts";
         public static readonly string PATH_VARIABLEFOLDER = "Project\\VariableSets";
